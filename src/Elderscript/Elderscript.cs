@@ -159,6 +159,7 @@ namespace Elderscript
             // path is never loaded directly over itself.
             FP.LoadMovie(0, noGo);
             FP.LoadMovie(0, holdSWFLoc);
+            FP.Visible = true;
         }
 
         private void closeSWFile_Click(object sender, EventArgs e)
