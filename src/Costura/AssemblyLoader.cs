@@ -184,6 +184,10 @@ namespace Costura
             return Assembly.Load(assemblyData);
         }
 
+        /// <summary>
+        /// Runs as the module's initializer, before any type of the program is loaded.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
         public static void Attach()
         {
             // The handler is attached once, even if Attach runs repeatedly or concurrently.
@@ -196,4 +200,12 @@ namespace Costura
             currentDomain.AssemblyResolve += ResolveAssembly;
         }
     }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>
+    /// net48 lacks this attribute; C# 9 makes the method it marks the module's initializer.
+    /// </summary>
+    internal sealed class ModuleInitializerAttribute : Attribute { }
 }
