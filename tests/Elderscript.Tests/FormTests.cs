@@ -17,7 +17,7 @@ namespace ElderscriptTests
         static readonly string loaderPath = Path.Combine(exeFolder, "Loader.swf");
         Elderscript.Elderscript form;
 
-        Elderscript.Elderscript Start(bool withLoader)
+        void Start(bool withLoader)
         {
             if (withLoader)
                 File.WriteAllText(loaderPath, "");
@@ -25,7 +25,6 @@ namespace ElderscriptTests
                 File.Delete(loaderPath);
             form = new Elderscript.Elderscript();
             form.Show();
-            return form;
         }
 
         public void Dispose()
@@ -85,7 +84,7 @@ namespace ElderscriptTests
         }
 
         [Fact]
-        public void StartWithLoaderPlaysItAndReloadBringsItBack()
+        public void StartWithLoaderPlaysItAndReloadReloadsIt()
         {
             Start(true);
             Assert.Equal("Loader.swf", Shown);
