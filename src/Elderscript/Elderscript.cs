@@ -122,6 +122,7 @@ namespace Elderscript
         private void OpenFileB_Click(object sender, EventArgs e)
         {
 
+            OF?.Dispose();
             OF = new OpenFileDialog();
             OF.InitialDirectory = @"C:\";
             OF.Filter = "SWF File (*.swf*)|*.swf*";
