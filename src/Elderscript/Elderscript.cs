@@ -181,7 +181,7 @@ namespace Elderscript
             this.WindowState = FormWindowState.Minimized;
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnShow_Click(object sender, EventArgs e)
         {
             // Works whether or not a movie is playing, because pnlLoad sits above FP.
             pnlLoad.Visible = !pnlLoad.Visible;
@@ -321,7 +321,7 @@ namespace Elderscript
             this.btnShow.Size = new Size(25, 18);
             this.btnShow.TabIndex = 4;
             this.btnShow.UseVisualStyleBackColor = false;
-            this.btnShow.Click += new EventHandler(this.button1_Click);
+            this.btnShow.Click += new EventHandler(this.btnShow_Click);
 
             this.lblTitle.AutoSize = true;
             this.lblTitle.Font = new Font("Mongolian Baiti", 21.75F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
